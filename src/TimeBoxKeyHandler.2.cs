@@ -1,11 +1,10 @@
 using System;
 using System.Windows.Forms;
 using System.Diagnostics;
-using Localization;
 
 internal sealed partial class TimeBoxKeyHandler : System.IDisposable
 {
-   private void textBox_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+   private void OnTimeKeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
    {
       // Any exception from the cast, parsing or formatting is only traced, so a keystroke never
       // throws out of the handler.
@@ -51,13 +50,21 @@ internal sealed partial class TimeBoxKeyHandler : System.IDisposable
       }
    }
 
-   private void OnButtonClick(object sender, EventArgs e)
+   private void OpenFileOnDoubleClick(object sender, EventArgs e)
    {
-      MediaFileEntry aLinkData = (MediaFileEntry)m_LinkButton.Tag;
+      MediaFileEntry aLinkData = (MediaFileEntry)this.RowPanel.Tag;
       try
       {
-         // Opens the file with its associated application, and any failure is only traced.
-         System.Diagnostics.Process.Start(aLinkData.GetLink().FullName);
+         // Opens the file with its associated application, and any failure is only traced. Mono
+         // does not hand a document to the desktop, so there xdg-open is asked to open it.
+         if (Environment.OSVersion.Platform == PlatformID.Unix)
+         {
+            System.Diagnostics.Process.Start("xdg-open", "\"" + aLinkData.GetAudioFile().FullName + "\"");
+         }
+         else
+         {
+            System.Diagnostics.Process.Start(aLinkData.GetAudioFile().FullName);
+         }
       }
       catch (Exception ex)
       {

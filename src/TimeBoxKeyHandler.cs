@@ -158,6 +158,11 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
     /// </summary>
     private ToolTip tooltip = new ToolTip();
 
+    /// <summary>
+    /// Set by the window; moves the player to the time in the focused time box of this annotation.
+    /// </summary>
+    public MethodInvoker delegate_MovePlayerToTextCursor;
+
     #endregion fields
 
     #region constructor
@@ -498,7 +503,6 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
 
             // NOTE: hh:mm:ss:mmm
             this.StartBox.Mask = "900:00:00.000";
-            this.StartBox.Text = this.FormatTime(param.GetStartTime());
 
             // Subscribe to key up events for the start time control.
             this.StartBox.PromptChar = Convert.ToChar("-");
@@ -506,6 +510,8 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
             // Overwrite mode makes typed digits replace existing ones, so the fixed layout of the
             // mask is kept.
             this.StartBox.InsertKeyMode = InsertKeyMode.Overwrite;
+            // Set after the prompt settings, which empty the text under Mono.
+            this.StartBox.Text = this.FormatTime(param.GetStartTime());
             // Both time boxes share this KeyUp handler.
             this.StartBox.KeyUp += this.OnTimeKeyDown;
 
@@ -584,15 +590,18 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
     private void OnKeyPress(object sender, KeyPressEventArgs e)
     {
         // Runs only for the KeyPress right after a Return that OnKeyDown handled without Shift. It
-        // drops the last character of the text and marks the key handled, so no line break stays
-        // in the box.
+        // drops a line break left at the end of the text and marks the key handled, so no line
+        // break stays in the box.
         if (this.isInKeyPressEvent && !this.isEventWhereNoCharacterNeedsToBeDiscarded)
         {
             // Remove this character from the text, since this key was handled by the KeyDown event.
             string caption = string.Empty;
             int iSelStart = this.TextEditor.TextLength;
-            caption = this.TextEditor.Text.Substring(0, iSelStart - 1);
-            this.TextEditor.Text = caption;
+            if (iSelStart > 0 && this.TextEditor.Text[iSelStart - 1] == '\n')
+            {
+                caption = this.TextEditor.Text.Substring(0, iSelStart - 1);
+                this.TextEditor.Text = caption;
+            }
             e.Handled = true;
             this.isEventWhereNoCharacterNeedsToBeDiscarded = false;
         }
@@ -928,14 +937,13 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
     public string FormatTime(long eventTime)
     {
         // eventTime is in milliseconds: 0 gives "000:00:00.000" and 61,500 gives "000:01:01.500".
-        TimeSpan time = new TimeSpan(eventTime * TimeSpan.TicksPerMillisecond);
+        // A negative value gives zero.
+        TimeSpan time = new TimeSpan(Math.Max(eventTime, 0) * TimeSpan.TicksPerMillisecond);
         // A fresh NumberFormatInfo keeps the digits independent of the current culture.
         NumberFormatInfo nf = new NumberFormatInfo();
         nf.NumberDecimalDigits = 0;
-        return (time.Hours > 0 ? time.Hours.ToString(nf) + ":" : "000:")
-            + (time.Minutes > 9 ? time.Minutes.ToString(nf) + ":" : time.Minutes > 0 ? "0" + time.Minutes.ToString(nf) + ":" : "00:")
-            + (time.Seconds > 9 ? time.Seconds.ToString(nf) : time.Seconds > 0 ? "0" + time.Seconds.ToString(nf) + "." : "00")
-            + (time.Milliseconds > 9 ? time.Milliseconds.ToString(nf) : time.Milliseconds > 0 ? "0" + time.Milliseconds.ToString(nf) : ".000");
+        return ((long)time.TotalHours).ToString("000", nf) + ":" + time.Minutes.ToString("00", nf) + ":"
+            + time.Seconds.ToString("00", nf) + "." + time.Milliseconds.ToString("000", nf);
     }
 
     /// <summary>

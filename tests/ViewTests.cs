@@ -182,5 +182,6 @@ public class ViewTests : Subtitle.PlayerInterface, IDisposable
             Assert.Equal(l_Time, SubtitleForm.EditorView.TimeStringToLong(this.Row(0).FormatTime(l_Time)));
         }
         Assert.Equal("001:02:03.004", this.Row(0).FormatTime(3723004));
+        Assert.Equal("000:00:00.000", this.Row(0).FormatTime(-1000));
     }
 }

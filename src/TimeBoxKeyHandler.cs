@@ -594,7 +594,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
         // break stays in the box.
         if (this.isInKeyPressEvent && !this.isEventWhereNoCharacterNeedsToBeDiscarded)
         {
-            // Remove this character from the text, since this key was handled by the KeyDown event.
+            // Remove a line break from the text, since this key was handled by the KeyDown event.
             string caption = string.Empty;
             int iSelStart = this.TextEditor.TextLength;
             if (iSelStart > 0 && this.TextEditor.Text[iSelStart - 1] == '\n')

@@ -107,8 +107,7 @@ internal sealed class MediaFileEntry
     }
 
     /// <summary>
-    /// As read by the editor row, both times are in milliseconds, and the end time is an offset
-    /// added to the start time.
+    /// As read by the editor row, both times are in milliseconds.
     /// </summary>
     public long GetEndTime()
     {
@@ -207,9 +206,6 @@ internal sealed class MediaFileEntry
         return this.note;
     }
 
-    /// <summary>
-    /// The editor row passes this value as its culture name.
-    /// </summary>
     public void SetNote(string note)
     {
         this.note = note;

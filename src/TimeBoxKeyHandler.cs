@@ -129,7 +129,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
     private MenuItem mniAssignImage;
 
     /// <summary>
-    /// This is the second menu item of the image context menu; it clears the image belonging to the annotation.
+    /// This is the second menu item of the image context menu; it opens the file of the image belonging to the annotation.
     /// </summary>
     private MenuItem mniInspectImage;
 
@@ -401,9 +401,9 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
             this.cbmAnnoImage.MenuItems.Add(this.mniAssignImage);
             this.mniAssignImage.Click += this.OnAssignImage;
             this.cbmAnnoImage.MenuItems.Add(this.mniInspectImage);
-            this.mniInspectImage.Click += this.OnInspectImage;
+            this.mniInspectImage.Click += this.OpenFileOnDoubleClick;
             this.cbmAnnoImage.MenuItems.Add(this.mniDeleteImage);
-            this.mniDeleteImage.Click += this.OpenFileOnDoubleClick;
+            this.mniDeleteImage.Click += this.OnInspectImage;
 
             // Create the panel.
             this.RowPanel = new Panel();
@@ -558,13 +558,13 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
             this.PlayButton.Click += this.OnPlayCheckMarkClick;
 
             // Set the end time text.
-            this.EndBox.Text = this.FormatTime(param.GetEndTime() + param.GetStartTime());
+            this.EndBox.Text = this.FormatTime(param.GetEndTime());
 
             // Must precede SetCulture, which reads localized strings. The locale files are looked
             // up relative to the executable's folder.
             this.loc.Init("Controls.AZP.Locale.Main", System.Windows.Forms.Application.StartupPath);
-            // The entry's note is passed as the culture name.
-            this.SetCulture(param.GetNote());
+            // The language of the user interface picks the locale file.
+            this.SetCulture(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName);
             this.tooltip.ShowAlways = true;
 
             // Associate the user interface with the annotation object so that the annotation object has a handle to user interface controls.
@@ -818,7 +818,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
         // Get the annotation editor info attached to the master panel.
         MediaFileEntry ad = (MediaFileEntry)this.RowPanel.Tag;
 
-        // Wired to mniInspectImage in BindRow. The entry is cleared and the icon updated before
+        // Wired to mniDeleteImage in BindRow. The entry is cleared and the icon updated before
         // listeners are told, so they see the emptied entry.
         ad.SetImage(null);
         ad.SetAudioFile(null);
@@ -976,8 +976,11 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
                 this.StartBox.Dispose();
                 this.EndBox.Dispose();
                 this.chk.Dispose();
+                this.pic.Image.Dispose();
                 this.pic.Dispose();
                 this.PlayButton.Dispose();
+                this.bmpCheckmark.Dispose();
+                this.bmpCheckmarkFaded.Dispose();
                 this.tooltip.Dispose();
                 this.pnlIcon.Dispose();
 

@@ -1,5 +1,7 @@
 using System.Drawing;
+using System.Globalization;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -48,13 +50,13 @@ public class RowTests
     [Fact]
     public void BoundRowShowsItsEntry()
     {
-        TimeBoxKeyHandler l_Row = Bind("Hello", 61500, 1000, "en");
+        TimeBoxKeyHandler l_Row = Bind("Hello", 61500, 62500, "a note");
         Assert.Equal("Hello", l_Row.TextEditor.Text);
         Assert.Equal(61500, SubtitleForm.EditorView.TimeStringToLong(l_Row.StartBox.Text));
         Assert.Equal(62500, SubtitleForm.EditorView.TimeStringToLong(l_Row.EndBox.Text));
         Assert.False(IsGrey(l_Row.PlayButton.Image));
 
-        Assert.True(IsGrey(Bind("", 0, 0, "en").PlayButton.Image));
+        Assert.True(IsGrey(Bind("", 61500, 0, "a note").PlayButton.Image));
     }
 
     [Fact]
@@ -84,16 +86,29 @@ public class RowTests
     }
 
     [Fact]
-    public void RowShowsTheTextsOfItsNotesLanguage()
+    public void RowShowsTheTextsOfTheUserInterfacesLanguage()
     {
-        TimeBoxKeyHandler l_German = Bind("", 0, 0, "de");
-        TimeBoxKeyHandler l_French = Bind("", 0, 0, "fr");
+        CultureInfo l_Culture = Thread.CurrentThread.CurrentUICulture;
+        TimeBoxKeyHandler l_German;
+        TimeBoxKeyHandler l_French;
+        try
+        {
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("de-DE");
+            l_German = Bind("", 0, 0, "Hello");
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("fr-FR");
+            l_French = Bind("", 0, 0, "de");
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentUICulture = l_Culture;
+        }
         // The test host starts from another folder than the program, so the rows read the locale
-        // files from the tests' own folder, beside the program.
+        // files of the culture they chose from the tests' own folder, beside the program.
         foreach (TimeBoxKeyHandler l_Row in new[] { l_German, l_French })
         {
-            ((StudentLocalization.Localization)Field(l_Row, "loc")).Init("Controls.AZP.Locale.Main", System.AppDomain.CurrentDomain.BaseDirectory);
-            l_Row.SetCulture(((MediaFileEntry)l_Row.RowPanel.Tag).GetNote());
+            StudentLocalization.Localization l_Loc = (StudentLocalization.Localization)Field(l_Row, "loc");
+            l_Loc.Init("Controls.AZP.Locale.Main", System.AppDomain.CurrentDomain.BaseDirectory);
+            l_Row.SetCulture(l_Loc.Culture);
         }
         Assert.Equal("Bild zuweisen...", ((MenuItem)Field(l_German, "mniAssignImage")).Text);
         Assert.Equal("Assign image...", ((MenuItem)Field(l_French, "mniAssignImage")).Text);

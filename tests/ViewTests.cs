@@ -168,7 +168,7 @@ public class ViewTests : Subtitle.PlayerInterface, IDisposable
         Assert.Equal(Path.GetTempPath().TrimEnd('/'), Subtitle.Settings.GetImageFolder());
         Assert.Equal(Color.LightGreen, ((Panel)RowTests.Field(this.Row(0), "pnlIcon")).BackColor);
 
-        RowTests.Call(this.Row(0), "OnInspectImage", null, EventArgs.Empty);
+        ((MenuItem)RowTests.Field(this.Row(0), "mniDeleteImage")).PerformClick();
         Assert.Null(l_Entry.GetImage());
         Assert.Null(l_Entry.GetAudioFile());
         Assert.Equal(Color.Transparent, ((Panel)RowTests.Field(this.Row(0), "pnlIcon")).BackColor);

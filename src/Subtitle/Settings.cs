@@ -193,6 +193,7 @@ namespace Subtitle
             {
                 l_RegistryKey = Registry.CurrentUser.OpenSubKey(GetRegistryKeyPath(), false);
                 String l_FontName = (String)l_RegistryKey.GetValue(StringLookup.dc(-1185739228));
+                l_RegistryKey.Close();
                 
                 l_RegistryKey = Registry.CurrentUser.OpenSubKey(GetRegistryKeyPath(), false);
                 // The size was saved as a float, which the registry keeps in text form, so it is

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -86,7 +85,6 @@ namespace SubtitleForm
             l_Entry.SetIndex(a_Index);
             l_Entry.SetText(a_Text);
             l_Entry.SetFont(Subtitle.Settings.GetFont());
-            l_Entry.SetNote(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName);
 
             TimeBoxKeyHandler l_Editor = new TimeBoxKeyHandler();
             l_Editor.AddKeyNavigationHandler(this.OnKeyNavigation);

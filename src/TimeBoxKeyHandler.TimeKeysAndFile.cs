@@ -4,7 +4,7 @@ using System.Diagnostics;
 
 internal sealed partial class TimeBoxKeyHandler : System.IDisposable
 {
-   private void OnTimeKeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+   private void OnTimeKeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
    {
       // Any exception from the cast, parsing or formatting is only traced, so a keystroke never
       // throws out of the handler.
@@ -50,20 +50,20 @@ internal sealed partial class TimeBoxKeyHandler : System.IDisposable
       }
    }
 
-   private void OpenFileOnDoubleClick(object sender, EventArgs e)
+   private void OnInspectImage(object sender, EventArgs e)
    {
-      MediaFileEntry aLinkData = (MediaFileEntry)this.RowPanel.Tag;
+      MediaFileEntry aEntry = (MediaFileEntry)this.RowPanel.Tag;
       try
       {
          // Opens the file with its associated application, and any failure is only traced. Mono
          // does not hand a document to the desktop, so there xdg-open is asked to open it.
          if (Environment.OSVersion.Platform == PlatformID.Unix)
          {
-            System.Diagnostics.Process.Start("xdg-open", "\"" + aLinkData.GetAudioFile().FullName + "\"");
+            System.Diagnostics.Process.Start("xdg-open", "\"" + aEntry.GetAudioFile().FullName + "\"");
          }
          else
          {
-            System.Diagnostics.Process.Start(aLinkData.GetAudioFile().FullName);
+            System.Diagnostics.Process.Start(aEntry.GetAudioFile().FullName);
          }
       }
       catch (Exception ex)

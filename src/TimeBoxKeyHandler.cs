@@ -116,7 +116,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
     /// <summary>
     /// Indicates that the return key has been processed by the key down handler, so the following key press must be discarded.
     /// </summary>
-    private bool isInKeyPressEvent;
+    private bool isReturnHandled;
 
     /// <summary>
     /// Indicates that the following key press must be kept, e.g. for shift+return.
@@ -390,8 +390,8 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
     /// <summary>
     /// This creates the user interface for the annotation, i.e. all of the controls, add them to the panel, add tooltips, attach event handlers, and so forth.
     /// </summary>
-    /// <param name="param">Annotation editor info.</param>
-    public void BindRow(MediaFileEntry param)
+    /// <param name="entry">Annotation editor info.</param>
+    public void BindRow(MediaFileEntry entry)
     {
         // Only the first call builds the row. Later calls, even with another entry, change
         // nothing, so a row stays bound to one entry for its lifetime.
@@ -401,20 +401,20 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
             this.cbmAnnoImage.MenuItems.Add(this.mniAssignImage);
             this.mniAssignImage.Click += this.OnAssignImage;
             this.cbmAnnoImage.MenuItems.Add(this.mniInspectImage);
-            this.mniInspectImage.Click += this.OpenFileOnDoubleClick;
+            this.mniInspectImage.Click += this.OnInspectImage;
             this.cbmAnnoImage.MenuItems.Add(this.mniDeleteImage);
-            this.mniDeleteImage.Click += this.OnInspectImage;
+            this.mniDeleteImage.Click += this.OnDeleteImage;
 
             // Create the panel.
             this.RowPanel = new Panel();
             // The entry's parent control and size must be set before binding.
-            param.GetParentControl().Controls.Add(this.RowPanel);
-            this.RowPanel.Parent = param.GetParentControl();
-            this.RowPanel.Size = param.GetSize();
+            entry.GetParentControl().Controls.Add(this.RowPanel);
+            this.RowPanel.Parent = entry.GetParentControl();
+            this.RowPanel.Size = entry.GetSize();
             this.RowPanel.BorderStyle = BorderStyle.None;
             this.RowPanel.Anchor = AnchorStyles.Left | AnchorStyles.Right;
             // Every handler reads the entry back from Tag; Dispose clears it.
-            this.RowPanel.Tag = param;
+            this.RowPanel.Tag = entry;
             this.RowPanel.TabStop = true;
 
             // Create the check box.
@@ -431,9 +431,9 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
             this.TextEditor = new RichTextBox();
             this.RowPanel.Controls.Add(this.TextEditor);
             this.TextEditor.Parent = this.RowPanel;
-            this.TextEditor.Text = param.GetText();
+            this.TextEditor.Text = entry.GetText();
             this.TextEditor.Font = new Font(@"Text.Font", 8, FontStyle.Regular);
-            this.TextFont = param.GetFont();
+            this.TextFont = entry.GetFont();
             // The text box starts where the check box ends. It sits 2 px lower and is 4 px
             // shorter, so it stays within the check box's height band.
             this.TextEditor.Location = new Point(this.chk.Left + this.chk.Width, this.chk.Top + 2);
@@ -451,7 +451,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
             this.TextEditor.TextChanged += this.OnTextChanged;
             // Each row takes three consecutive tab slots: text, start, end. Index 4 gives 12, 13
             // and 14, so rows tab in index order. SetLocation reapplies the same rule.
-            this.TextEditor.TabIndex = (param.GetIndex() * 3);
+            this.TextEditor.TabIndex = (entry.GetIndex() * 3);
 
             // Create a new panel for the icon controls, and add to the left panel.
             this.pnlIcon = new Panel();
@@ -461,7 +461,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
             this.pnlIcon.Location = new Point(this.TextEditor.Left + this.TextEditor.Width, this.chk.Top);
             // At bind time green marks an attached audio file; UpdateIconColor later colours by
             // image instead.
-            if (param.GetAudioFile() == null)
+            if (entry.GetAudioFile() == null)
             {
                 this.pnlIcon.BackColor = Color.Transparent;
             }
@@ -511,9 +511,9 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
             // mask is kept.
             this.StartBox.InsertKeyMode = InsertKeyMode.Overwrite;
             // Set after the prompt settings, which empty the text under Mono.
-            this.StartBox.Text = this.FormatTime(param.GetStartTime());
+            this.StartBox.Text = this.FormatTime(entry.GetStartTime());
             // Both time boxes share this KeyUp handler.
-            this.StartBox.KeyUp += this.OnTimeKeyDown;
+            this.StartBox.KeyUp += this.OnTimeKeyUp;
 
             // Create the end time control.
             this.EndBox = new MaskedTextBox();
@@ -535,7 +535,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
             this.EndBox.InsertKeyMode = InsertKeyMode.Overwrite;
 
             // Subscribe to key up events for the end time control.
-            this.EndBox.KeyUp += this.OnTimeKeyDown;
+            this.EndBox.KeyUp += this.OnTimeKeyUp;
 
             // Create the play preview control.
             this.PlayButton = new PictureBox();
@@ -558,7 +558,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
             this.PlayButton.Click += this.OnPlayCheckMarkClick;
 
             // Set the end time text.
-            this.EndBox.Text = this.FormatTime(param.GetEndTime());
+            this.EndBox.Text = this.FormatTime(entry.GetEndTime());
 
             // Must precede SetCulture, which reads localized strings. The locale files are looked
             // up relative to the executable's folder.
@@ -568,13 +568,13 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
             this.tooltip.ShowAlways = true;
 
             // Associate the user interface with the annotation object so that the annotation object has a handle to user interface controls.
-            param.SetEditor(this);
+            entry.SetEditor(this);
 
             // Show the play check mark faded or solid depending on the end time.
-            this.stateMachineInitialiseAnnotationEditOrRemove(null, null);
+            this.UpdatePlayCheckMark(null, null);
 
             // When end time is changed the play check mark is updated.
-            this.EndBox.TextChanged += this.stateMachineInitialiseAnnotationEditOrRemove;
+            this.EndBox.TextChanged += this.UpdatePlayCheckMark;
         }
     }
 
@@ -592,14 +592,14 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
         // Runs only for the KeyPress right after a Return that OnKeyDown handled without Shift. It
         // drops a line break left at the end of the text and marks the key handled, so no line
         // break stays in the box.
-        if (this.isInKeyPressEvent && !this.isEventWhereNoCharacterNeedsToBeDiscarded)
+        if (this.isReturnHandled && !this.isEventWhereNoCharacterNeedsToBeDiscarded)
         {
             // Remove a line break from the text, since this key was handled by the KeyDown event.
             string caption = string.Empty;
-            int iSelStart = this.TextEditor.TextLength;
-            if (iSelStart > 0 && this.TextEditor.Text[iSelStart - 1] == '\n')
+            int length = this.TextEditor.TextLength;
+            if (length > 0 && this.TextEditor.Text[length - 1] == '\n')
             {
-                caption = this.TextEditor.Text.Substring(0, iSelStart - 1);
+                caption = this.TextEditor.Text.Substring(0, length - 1);
                 this.TextEditor.Text = caption;
             }
             e.Handled = true;
@@ -623,7 +623,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
         MediaFileEntry ai = (MediaFileEntry)this.RowPanel.Tag;
 
         // Signal that no return key has been processed yet.
-        this.isInKeyPressEvent = false;
+        this.isReturnHandled = false;
 
         // Find special keys and invoke client delegate method.
         switch (e.KeyCode)
@@ -649,7 +649,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
                     }
 
                     // Signal that we have processed return key event, so the following character is discarded.
-                    this.isInKeyPressEvent = true;
+                    this.isReturnHandled = true;
                     this.isEventWhereNoCharacterNeedsToBeDiscarded = false;
                 }
                 else
@@ -725,7 +725,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
     /// </summary>
     /// <param name="sender">Ignored source object of this event.</param>
     /// <param name="e">Ignored argument.</param>
-    private void stateMachineInitialiseAnnotationEditOrRemove(object sender, EventArgs e)
+    private void UpdatePlayCheckMark(object sender, EventArgs e)
     {
         // Any end box text that converts to a non-zero value shows the solid mark; zero shows the
         // faded copy.
@@ -813,7 +813,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
     /// </summary>
     /// <param name="sender">Ignored.</param>
     /// <param name="e">Ignored.</param>
-    private void OnInspectImage(object sender, EventArgs e)
+    private void OnDeleteImage(object sender, EventArgs e)
     {
         // Get the annotation editor info attached to the master panel.
         MediaFileEntry ad = (MediaFileEntry)this.RowPanel.Tag;

@@ -136,11 +136,11 @@ public class ViewTests : Subtitle.PlayerInterface, IDisposable
     {
         MaskedTextBox l_End = this.Row(0).EndBox;
         l_End.Focus();
-        RowTests.Call(this.Row(0), "OnTimeKeyDown", l_End, new KeyEventArgs(Keys.Add));
-        RowTests.Call(this.Row(0), "OnTimeKeyDown", l_End, new KeyEventArgs(Keys.Add));
-        RowTests.Call(this.Row(0), "OnTimeKeyDown", l_End, new KeyEventArgs(Keys.Subtract));
+        RowTests.Call(this.Row(0), "OnTimeKeyUp", l_End, new KeyEventArgs(Keys.Add));
+        RowTests.Call(this.Row(0), "OnTimeKeyUp", l_End, new KeyEventArgs(Keys.Add));
+        RowTests.Call(this.Row(0), "OnTimeKeyUp", l_End, new KeyEventArgs(Keys.Subtract));
         l_End.Text = "000:01:05.000";
-        RowTests.Call(this.Row(0), "OnTimeKeyDown", l_End, new KeyEventArgs(Keys.D5));
+        RowTests.Call(this.Row(0), "OnTimeKeyUp", l_End, new KeyEventArgs(Keys.D5));
         Assert.Equal("000:01:05.000", l_End.Text);
         Assert.Equal(new[] { "Play 1000", "Play 2000", "Play 1000", "Play 65000" }, this.m_Calls);
     }

@@ -1,5 +1,3 @@
-#pragma warning disable 0467
-
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -505,7 +503,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
             this.StartBox.Mask = "900:00:00.000";
 
             // Subscribe to key up events for the start time control.
-            this.StartBox.PromptChar = Convert.ToChar("-");
+            this.StartBox.PromptChar = '-';
             this.StartBox.AllowPromptAsInput = true;
             // Overwrite mode makes typed digits replace existing ones, so the fixed layout of the
             // mask is kept.
@@ -530,7 +528,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
 
             // NOTE: hh:mm:ss:mmm
             this.EndBox.Mask = "900:00:00.000";
-            this.EndBox.PromptChar = Convert.ToChar("-");
+            this.EndBox.PromptChar = '-';
             this.EndBox.AllowPromptAsInput = true;
             this.EndBox.InsertKeyMode = InsertKeyMode.Overwrite;
 
@@ -544,7 +542,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
             this.bmpCheckmark = new Bitmap(this.LoadIconStream(@"picCheckmarkPlay.bmp"));
             this.bmpCheckmarkFaded = MakeGrayscale(this.bmpCheckmark);
             // Starts faded; the call after SetEditor sets the right image for the end time.
-            this.PlayButton.Image = (this.bmpCheckmarkFaded);
+            this.PlayButton.Image = this.bmpCheckmarkFaded;
             // AutoSize must act before the location below, which uses the button's height.
             this.PlayButton.SizeMode = PictureBoxSizeMode.AutoSize;
             // Half a play column plus 8 px in from the right edge, centred on the end box. A panel
@@ -562,7 +560,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
 
             // Must precede SetCulture, which reads localized strings. The locale files are looked
             // up relative to the executable's folder.
-            this.loc.Init("Controls.AZP.Locale.Main", System.Windows.Forms.Application.StartupPath);
+            this.loc.Init("Controls.AZP.Locale.Main", Application.StartupPath);
             // The language of the user interface picks the locale file.
             this.SetCulture(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName);
             this.tooltip.ShowAlways = true;
@@ -595,12 +593,10 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
         if (this.isReturnHandled && !this.isEventWhereNoCharacterNeedsToBeDiscarded)
         {
             // Remove a line break from the text, since this key was handled by the KeyDown event.
-            string caption = string.Empty;
             int length = this.TextEditor.TextLength;
             if (length > 0 && this.TextEditor.Text[length - 1] == '\n')
             {
-                caption = this.TextEditor.Text.Substring(0, length - 1);
-                this.TextEditor.Text = caption;
+                this.TextEditor.Text = this.TextEditor.Text.Substring(0, length - 1);
             }
             e.Handled = true;
             this.isEventWhereNoCharacterNeedsToBeDiscarded = false;
@@ -1005,7 +1001,7 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
     {
         MaskedTextBox mtx = (MaskedTextBox)sender;
         mtx.Text = mtx.Text.Trim();
-        int m = mtx.Text.IndexOf(Convert.ToChar(@":"));
+        int m = mtx.Text.IndexOf(':');
         if (mtx.Text.Substring(0, m).Trim().Length < 2)
         {
             e.Cancel = true;
@@ -1109,5 +1105,3 @@ internal sealed partial class TimeBoxKeyHandler : IDisposable
     }
     #endregion properties
 }
-
-#pragma warning restore 0467
